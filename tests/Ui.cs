@@ -1,30 +1,51 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-/// <summary>Drives a window as a user does: finds its controls and answers its message boxes.</summary>
-static class Ui
+/// <summary>
+/// A window shown as a user starts it, driven as a user does: typing, clicking, and answering each
+/// message box (reading it and pressing its button). Messages holds the texts of the boxes shown.
+/// </summary>
+class Window : IDisposable
 {
-    public static T Find<T>(Form form, string name) where T : Control
+    public readonly Form Form;
+    public readonly List<string> Messages = new List<string>();
+
+    public Window(Form form)
     {
-        return (T)form.Controls.Find(name, true).Single();
+        Form = form;
+        Do(form.Show);
     }
 
-    /// <summary>Runs the action and answers each message box it opens: reads it and presses its button.</summary>
-    public static List<string> Answering(System.Action action)
+    public T Find<T>(string name) where T : Control
     {
-        var seen = new List<string>();
+        return (T)Form.Controls.Find(name, true).Single();
+    }
+
+    public void Type(string entitlementId)
+    {
+        Do(() => Find<TextBox>("textEID").Text = entitlementId);
+    }
+
+    public void Click(string button)
+    {
+        Do(Find<Button>(button).PerformClick);
+    }
+
+    private void Do(Action action)
+    {
         var timer = new Timer { Interval = 50 };
         timer.Tick += (sender, e) =>
         {
             foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
             {
-                seen.Add(box.Text + ":" + box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
+                Assert.Equal("ライセンスメンテナンスツール", box.Text);
+                Messages.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box));
                 box.Controls.OfType<Button>().First().PerformClick();
             }
         };
@@ -37,11 +58,10 @@ static class Ui
         {
             timer.Dispose();
         }
-        return seen;
     }
 
-    public static void DeleteStoredIds()
+    public void Dispose()
     {
-        Registry.LocalMachine.DeleteSubKeyTree(@"Software\Sybelix", false);
+        Form.Dispose();
     }
 }

@@ -17,6 +17,7 @@ namespace ConnectEMS
         public Form1()
         {
             InitializeComponent();
+            textURL.Text = Environment.GetEnvironmentVariable("EMS_URL") ?? textURL.Text;
         }
 
         protected String sessionId = String.Empty;

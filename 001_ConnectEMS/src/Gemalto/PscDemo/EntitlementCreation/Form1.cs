@@ -42,6 +42,8 @@ namespace Gemalto.PscDemo.EntitlementCreation
         public Form1()
         {
             InitializeComponent();
+            textURL.Text = Environment.GetEnvironmentVariable("EMS_URL") ?? textURL.Text;
+            textPort.Text = Environment.GetEnvironmentVariable("EMS_PORT") ?? textPort.Text;
         }
 
         // 結果のXMLを表示
