@@ -1,5 +1,6 @@
 // Stand-in for the entitlement management server (EMS), which can't be had here. It serves on
-// 127.0.0.1, under /ems/, only the calls that the tool's windows make. The entitlements come from
+// 127.0.0.1, under /ems/, only the calls that the tool's windows make: REST v5 (JSON) for
+// ConnectEMS, web services v4_2 (XML) for EntitlementCreation. The entitlements come from
 // the data file named at its start; activations are kept in memory while it runs. The licence keys
 // it issues are its own made-up text and unlock nothing. Tickets are in the format written at the
 // top of stubs/Licensing/Licensing.cs.
@@ -13,6 +14,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -27,7 +29,7 @@ namespace EmsServer
 
     public class Activation
     {
-        public string aId, state = "ACTIVATED";
+        public string aId, rid, state = "ACTIVATED";
         public Entitlement entitlement;
         public string[] keys;
         public byte[] permissionTicket;
@@ -38,6 +40,7 @@ namespace EmsServer
         private readonly HttpListener listener = new HttpListener();
         private readonly List<Entitlement> entitlements;
         public readonly List<Activation> activations = new List<Activation>();
+        private readonly Dictionary<string, Entitlement> sessions = new Dictionary<string, Entitlement>();
 
         public static void Main(string[] args)
         {
@@ -90,7 +93,7 @@ namespace EmsServer
         /// <summary>Creates an activation for the lock code while the entitlement's quantity lasts; null when used up.</summary>
         public Activation Activate(Entitlement entitlement, string lockCode)
         {
-            if (activations.Count(a => a.entitlement == entitlement && a.state == "ACTIVATED") >= entitlement.quantity)
+            if (Used(entitlement) >= entitlement.quantity)
             {
                 return null;
             }
@@ -98,6 +101,24 @@ namespace EmsServer
             activation.keys = entitlement.features.Select(feature => feature + " " + Digest(feature + "|" + lockCode + "|" + activation.aId)).ToArray();
             activations.Add(activation);
             return activation;
+        }
+
+        /// <summary>The entitlement that the request's session, from loginByEID, is for; null without one.</summary>
+        private Entitlement Session(HttpListenerRequest request)
+        {
+            Cookie cookie = request.Cookies["JSESSIONID"];
+            Entitlement entitlement = null;
+            return cookie != null && sessions.TryGetValue(cookie.Value, out entitlement) ? entitlement : null;
+        }
+
+        private static XElement Answer(string stat, params XElement[] items)
+        {
+            return new XElement("EMSResponse", new XElement("stat", stat), items);
+        }
+
+        private int Used(Entitlement entitlement)
+        {
+            return activations.Count(a => a.entitlement == entitlement && a.state == "ACTIVATED");
         }
 
         private static string Digest(string text)
@@ -229,6 +250,98 @@ namespace EmsServer
                     Json(context, 400, new { error = "The revocation proof does not answer the permission ticket of activation " + a.aId });
                 }
             }
+            else if (route == "POST /ems/loginByEID.xml")
+            {
+                Entitlement e = Find(request.QueryString["eid"]);
+                if (e == null)
+                {
+                    Xml(context, 200, Answer("failed", new XElement("message", "Unknown entitlement")));
+                    return;
+                }
+                string sessionId = Guid.NewGuid().ToString("N");
+                sessions[sessionId] = e;
+                Xml(context, 200, Answer("ok", new XElement("sessionId", sessionId), new XElement("entId", e.entId)));
+            }
+            else if (route == "POST /ems/createRevocationRequest.xml")
+            {
+                Activation a = Activated(Session(request), request.QueryString["aid"]);
+                if (a == null)
+                {
+                    Xml(context, 200, Answer("failed", new XElement("message", "No activated activation " + request.QueryString["aid"] + " in this session")));
+                    return;
+                }
+                string ticket = IssuePermissionTicket(a);
+                a.rid = Guid.NewGuid().ToString();
+                Xml(context, 200, Answer("ok", new XElement("permissionTicket", ticket), new XElement("rid", a.rid)));
+            }
+            else if (route == "POST /ems/uploadRevocationOutput.xml")
+            {
+                Activation a = activations.FirstOrDefault(x => x.rid == request.QueryString["rid"] && x.entitlement == Session(request) && x.state == "ACTIVATED");
+                if (a == null || !Revoke(a, request.QueryString["revokeTicket"]))
+                {
+                    Xml(context, 200, Answer("failed", new XElement("message", "The revocation ticket does not answer revocation request " + request.QueryString["rid"])));
+                    return;
+                }
+                Xml(context, 200, Answer("ok"));
+            }
+            else if (route.Contains(" /ems/ws/v4_2/") && Session(request) == null)
+            {
+                Xml(context, 401, new XElement("error", "Log in first"));
+            }
+            else if ((match = Regex.Match(route, "^GET /ems/ws/v4_2/entitlement/(.+)\\.ws$")).Success)
+            {
+                Entitlement e = Session(request);
+                if (e.entId != match.Groups[1].Value)
+                {
+                    Xml(context, 404, new XElement("error", "Entitlement not found: " + match.Groups[1].Value));
+                    return;
+                }
+                Xml(context, 200, new XElement("entitlement",
+                    new XElement("customerIdentifier", new XElement("custIdentifier", e.customerIdentifier)),
+                    new XElement("productKey",
+                        new XElement("pkId", e.pkId),
+                        new XElement("Item",
+                            new XElement("ItemId", e.itemId),
+                            new XElement("availableQuantity", e.quantity - Used(e)),
+                            new XElement("product", e.features.Select(feature => new XElement("feature",
+                                new XElement("featureName", feature),
+                                new XElement("licenseModel", new XElement("attribute", new XElement("Name", "LICENSE_TYPE"), new XElement("value", e.licenseType)))))),
+                            new XElement("activationAttributes", new XElement("attributeGroup",
+                                new XElement("attribute", new XElement("attributeName", "PRIMARY_1_CRITERIA"), new XElement("attributeValue", e.lockCriteria))))))));
+            }
+            else if (route == "PUT /ems/ws/v4_2/activation.ws")
+            {
+                Entitlement e = Session(request);
+                XElement lineItem = XElement.Parse(body).Element("userInput").Element("lineItem");
+                XElement identifier = lineItem.Element("lineItemIdentifier");
+                if ((string)identifier.Element("lineItemId") != e.itemId || (string)identifier.Element("productKey") != e.pkId)
+                {
+                    Xml(context, 400, new XElement("error", "Line item not found on this entitlement"));
+                    return;
+                }
+                Activation a = Activate(e, lineItem.Descendants("attribute")
+                    .Where(attribute => (string)attribute.Element("attributeName") == "PRIMARY_1_INFO")
+                    .Select(attribute => (string)attribute.Element("attributeValue")).FirstOrDefault());
+                if (a == null)
+                {
+                    Xml(context, 409, new XElement("error", "No quantity left on entitlement " + e.eId));
+                    return;
+                }
+                context.Response.AddHeader("Location", "/ems/ws/v4_2/activation/" + a.aId + ".ws");
+                Xml(context, 201, new XElement("groupActivation", new XElement("aid", a.aId)));
+            }
+            else if ((match = Regex.Match(route, "^GET /ems/ws/v4_2/activation/(.+)\\.ws$")).Success)
+            {
+                Activation a = activations.FirstOrDefault(x => x.aId == match.Groups[1].Value && x.entitlement == Session(request));
+                if (a == null)
+                {
+                    Xml(context, 404, new XElement("error", "Activation not found: " + match.Groups[1].Value));
+                    return;
+                }
+                Xml(context, 200, new XElement("groupActivation",
+                    new XElement("licenseKeyInfo", a.keys.Select(key => new XElement("licenseKey", key))),
+                    new XElement("userInput", new XElement("lineItem", new XElement("aid", a.aId)))));
+            }
             else
             {
                 Reply(context, 404, "text/plain", "No such call: " + route);
@@ -238,6 +351,11 @@ namespace EmsServer
         private static void Json(HttpListenerContext context, int status, object answer)
         {
             Reply(context, status, "application/json", JsonConvert.SerializeObject(answer));
+        }
+
+        private static void Xml(HttpListenerContext context, int status, XElement answer)
+        {
+            Reply(context, status, "application/xml", answer.ToString());
         }
 
         private static void Reply(HttpListenerContext context, int status, string contentType, string text)
