@@ -181,6 +181,7 @@ namespace EmsServer
             HttpListenerRequest request = context.Request;
             string route = request.HttpMethod + " " + request.Url.AbsolutePath;
             string body = new StreamReader(request.InputStream).ReadToEnd();
+            Entitlement session = Session(request);
             Match match;
 
             if ((match = Regex.Match(route, "^GET /ems/api/v5/entitlements/eId=(.+)$")).Success)
@@ -264,7 +265,7 @@ namespace EmsServer
             }
             else if (route == "POST /ems/createRevocationRequest.xml")
             {
-                Activation a = Activated(Session(request), request.QueryString["aid"]);
+                Activation a = Activated(session, request.QueryString["aid"]);
                 if (a == null)
                 {
                     Xml(context, 200, Answer("failed", new XElement("message", "No activated activation " + request.QueryString["aid"] + " in this session")));
@@ -276,7 +277,7 @@ namespace EmsServer
             }
             else if (route == "POST /ems/uploadRevocationOutput.xml")
             {
-                Activation a = activations.FirstOrDefault(x => x.rid == request.QueryString["rid"] && x.entitlement == Session(request) && x.state == "ACTIVATED");
+                Activation a = activations.FirstOrDefault(x => x.rid == request.QueryString["rid"] && x.entitlement == session && x.state == "ACTIVATED");
                 if (a == null || !Revoke(a, request.QueryString["revokeTicket"]))
                 {
                     Xml(context, 200, Answer("failed", new XElement("message", "The revocation ticket does not answer revocation request " + request.QueryString["rid"])));
@@ -284,13 +285,13 @@ namespace EmsServer
                 }
                 Xml(context, 200, Answer("ok"));
             }
-            else if (route.Contains(" /ems/ws/v4_2/") && Session(request) == null)
+            else if (route.Contains(" /ems/ws/v4_2/") && session == null)
             {
                 Xml(context, 401, new XElement("error", "Log in first"));
             }
             else if ((match = Regex.Match(route, "^GET /ems/ws/v4_2/entitlement/(.+)\\.ws$")).Success)
             {
-                Entitlement e = Session(request);
+                Entitlement e = session;
                 if (e.entId != match.Groups[1].Value)
                 {
                     Xml(context, 404, new XElement("error", "Entitlement not found: " + match.Groups[1].Value));
@@ -311,7 +312,7 @@ namespace EmsServer
             }
             else if (route == "PUT /ems/ws/v4_2/activation.ws")
             {
-                Entitlement e = Session(request);
+                Entitlement e = session;
                 XElement lineItem = XElement.Parse(body).Element("userInput").Element("lineItem");
                 XElement identifier = lineItem.Element("lineItemIdentifier");
                 if ((string)identifier.Element("lineItemId") != e.itemId || (string)identifier.Element("productKey") != e.pkId)
@@ -332,7 +333,7 @@ namespace EmsServer
             }
             else if ((match = Regex.Match(route, "^GET /ems/ws/v4_2/activation/(.+)\\.ws$")).Success)
             {
-                Activation a = activations.FirstOrDefault(x => x.aId == match.Groups[1].Value && x.entitlement == Session(request));
+                Activation a = activations.FirstOrDefault(x => x.aId == match.Groups[1].Value && x.entitlement == session);
                 if (a == null)
                 {
                     Xml(context, 404, new XElement("error", "Activation not found: " + match.Groups[1].Value));
