@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 using Xunit;
 
@@ -90,7 +91,9 @@ public class ConnectEmsTests : IDisposable
         string aid = Activate(Ems.Network);
         Ems.Store("2016", Ems.Network, aid);
         Directory.CreateDirectory(Path.GetDirectoryName(Ems.SharedLservrc));
-        File.WriteAllLines(Ems.SharedLservrc, File.ReadAllLines(Ems.Lservrc).Concat(new[] { "OTHERVENDOR key" }));
+        string[] kept = { "# 他社製品のライセンス", "OTHERVENDOR key" };
+        Encoding sjis = Encoding.GetEncoding("Shift_JIS");
+        File.WriteAllLines(Ems.SharedLservrc, File.ReadAllLines(Ems.Lservrc).Concat(kept), sjis);
         using (Window window = Open())
         {
             window.Click("btnRevoke");
@@ -100,7 +103,7 @@ public class ConnectEmsTests : IDisposable
         Assert.Equal("", Ems.Stored("2025", "NETEID"));
         Assert.Equal("", Ems.Stored("2025", "NETAID"));
         Assert.Equal("", Ems.Stored("2016", "NETAID"));
-        Assert.Equal(new[] { "OTHERVENDOR key" }, File.ReadAllLines(Ems.SharedLservrc).Where(line => line != ""));
+        Assert.Equal(kept, File.ReadAllLines(Ems.SharedLservrc, sjis).Where(line => line != ""));
         Assert.Equal("REVOKED", ems.Server.activations.Single(a => a.aId == aid).state);
     }
 

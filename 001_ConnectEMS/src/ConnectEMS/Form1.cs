@@ -701,9 +701,9 @@ namespace ConnectEMS
             {
                 StreamReader ss;
                 string line;
-                ss = new StreamReader(lservfile);
+                ss = new StreamReader(lservfile, Encoding.GetEncoding("Shift_JIS"));
                 String strsoutenpath = System.IO.Path.GetTempFileName();
-                System.IO.StreamWriter outputWriter = new System.IO.StreamWriter(strsoutenpath);
+                System.IO.StreamWriter outputWriter = new System.IO.StreamWriter(strsoutenpath, false, Encoding.GetEncoding("Shift_JIS"));
                 while (ss.Peek() > -1)
                 {
                     line = ss.ReadLine();
