@@ -78,10 +78,8 @@ public class ConnectEmsTests : IDisposable
     {
         string aid = Activate(Ems.Network);
         Assert.Equal(Ems.Network, Ems.Stored("2025", "NETEID"));
-        string[] lines = File.ReadAllLines(Ems.Lservrc);
-        Assert.Contains(lines, line => line.StartsWith("MDLT2025N "));
-        Assert.Contains(lines, line => line.StartsWith("SpiritLTNetwork "));
-        Assert.Equal("#AID=" + aid, lines.Last());
+        Assert.Equal(new[] { "", "MDLT2025N", "SpiritLTNetwork", "#AID=" + aid },
+            File.ReadAllLines(Ems.Lservrc).Select(line => line.Split(' ')[0]));
         Assert.Equal("ACTIVATED", ems.Server.activations.Single(a => a.aId == aid).state);
     }
 

@@ -424,7 +424,7 @@ namespace ConnectEMS
 
             // intCnt is passed on as the count of keys to write, so createLicenseFile writes
             // intCnt lines from strary.
-            int intCnt = 1;
+            int intCnt = 0;
             string aid = "";
             try
             {
