@@ -50,7 +50,7 @@ namespace ConnectEMS
             try
             {
 
-                string aid = "localhost";
+                string contactServer = "localhost";
                 // "permissionTkt" is a relative path, so it resolves against the current working
                 // directory and not Application.StartupPath. btnDelete_Click writes the file to
                 // that same relative location just before calling this method.
@@ -64,7 +64,7 @@ namespace ConnectEMS
 
                 // Set Activation Context
                 com.sntl.licensing.Attribute fingerPrintAppAttr = new com.sntl.licensing.Attribute();
-                fingerPrintAppAttr.set("appcontext_contact_server", aid);
+                fingerPrintAppAttr.set("appcontext_contact_server", contactServer);
                 fingerPrintAppAttr.set("appcontext_control_remote_session", "allow-terminal-allow-rdp");
                 com.sntl.licensing.ApplicationContext fingerPrintAppContext = new com.sntl.licensing.ApplicationContext(fingerPrintAppAttr);
 
@@ -154,21 +154,21 @@ namespace ConnectEMS
 	        try
             {
                 dynamic jsonresponse1 = JObject.Parse(client1.Execute(request1).Content);
-                foreach (dynamic responsekey in jsonresponse1.entitlement.productKeys.productKey)
+                foreach (dynamic productKey in jsonresponse1.entitlement.productKeys.productKey)
                 {
-                    foreach (dynamic responseproduct in responsekey.item.itemProduct.itemProductFeatures.itemProductFeature)
+                    foreach (dynamic feature in productKey.item.itemProduct.itemProductFeatures.itemProductFeature)
                     {
-                        foreach (dynamic response1_2 in responseproduct.itemFeatureLicenseModel.attributes.attribute)
+                        foreach (dynamic attribute in feature.itemFeatureLicenseModel.attributes.attribute)
                         {
 
-                            if (response1_2.name == "LICENSE_TYPE")
+                            if (attribute.name == "LICENSE_TYPE")
                             {
-                                if (response1_2.value == "1")
+                                if (attribute.value == "1")
                                 {
                                     return false;
 
                                 }
-                                else if (response1_2.value == "0")
+                                else if (attribute.value == "0")
                                 {
                                     return true;
                                 }
@@ -322,24 +322,24 @@ namespace ConnectEMS
                 // the form, "0" means network and stops all three loops. Any other value keeps
                 // searching.
                 bool networkLicense = false;
-                foreach (dynamic responsekey in jsonresponse1.entitlement.productKeys.productKey)
+                foreach (dynamic productKey in jsonresponse1.entitlement.productKeys.productKey)
                 {
-                    pkid = responsekey.pkId;
-                    customerid = responsekey.id;
-                    foreach (dynamic responseproduct in responsekey.item.itemProduct.itemProductFeatures.itemProductFeature)
+                    pkid = productKey.pkId;
+                    customerid = productKey.id;
+                    foreach (dynamic feature in productKey.item.itemProduct.itemProductFeatures.itemProductFeature)
                     {
-                        foreach (dynamic response1_2 in responseproduct.itemFeatureLicenseModel.attributes.attribute)
+                        foreach (dynamic attribute in feature.itemFeatureLicenseModel.attributes.attribute)
                         {
 
-                            if (response1_2.name == "LICENSE_TYPE")
+                            if (attribute.name == "LICENSE_TYPE")
                             {
-                                if (response1_2.value == "1")
+                                if (attribute.value == "1")
                                 {
                                     MessageBox.Show("御購入されたライセンスはスタンドアロン用です。\n本プログラムはネットワークライセンス用（LMTNet.exe）です。\nスタンドアロンライセンス用のプログラム（LMTStd.exe）をお使いください。", "ライセンスメンテナンスツール", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                     Close();
                                     return;
                                 }
-                                else if (response1_2.value == "0")
+                                else if (attribute.value == "0")
                                 {
                                     networkLicense = true;
                                     break;
@@ -353,13 +353,13 @@ namespace ConnectEMS
                 // PRIMARY_1_CRITERIA is taken from the product keys' activation attributes. The
                 // break leaves only the inner loop, so when there are several product keys the
                 // last match wins. If none match, value stays empty and is still sent.
-                foreach (dynamic response1 in jsonresponse1.entitlement.productKeys.productKey)
+                foreach (dynamic productKey in jsonresponse1.entitlement.productKeys.productKey)
                 {
-                    foreach (dynamic responseattribute in response1.activationAttributes.activationAttribute)
+                    foreach (dynamic attribute in productKey.activationAttributes.activationAttribute)
                     {
-                        if (responseattribute.name == "PRIMARY_1_CRITERIA")
+                        if (attribute.name == "PRIMARY_1_CRITERIA")
                         {
-                            value = responseattribute.value;
+                            value = attribute.value;
                             break;
                         }
                     }
@@ -423,34 +423,34 @@ namespace ConnectEMS
             });
 
             // intCnt is passed on as the count of keys to write, so createLicenseFile writes
-            // intCnt lines from strary.
+            // intCnt lines from licenseKeys.
             int intCnt = 0;
             string aid = "";
             try
             {
                 dynamic jsonresponse = JObject.Parse(client.Execute(request).Content);
-                foreach (dynamic responsekey in jsonresponse.activations.activation)
+                foreach (dynamic activation in jsonresponse.activations.activation)
                 {
-                    aid = responsekey.aId;
-                    foreach (dynamic responselicense in responsekey.licenseKeys.licenseKey)
+                    aid = activation.aId;
+                    foreach (dynamic licenseKey in activation.licenseKeys.licenseKey)
                     {
                         intCnt++;
                     }
 
                     // The array has intCnt slots but is filled once for each license key, so any
                     // slots left over stay null. WriteLine writes a null string as an empty line.
-                    string[] strary = new string[intCnt];
+                    string[] licenseKeys = new string[intCnt];
                     int i = 0;
-                    foreach (dynamic responselicensekeys in responsekey.licenseKeys.licenseKey)
+                    foreach (dynamic licenseKey in activation.licenseKeys.licenseKey)
                     {
-                        strary[i] = responselicensekeys.key;
+                        licenseKeys[i] = licenseKey.key;
                         i += 1;
                     }
 
                     // This runs once per activation in the response. Each call appends its keys
                     // and its own "#AID=" line to lservrc, and aid ends up holding the last
                     // activation's id.
-                    createLicenseFile(strary, intCnt, aid);
+                    createLicenseFile(licenseKeys, intCnt, aid);
 
                 }
             }
@@ -523,11 +523,11 @@ namespace ConnectEMS
             try
             {
                 dynamic jsonresponse = JObject.Parse(client.Execute(request).Content);
-                foreach (dynamic responsekey in jsonresponse.activations.activation)
+                foreach (dynamic activation in jsonresponse.activations.activation)
                 {
-                    if (responsekey.state == "ACTIVATED")
+                    if (activation.state == "ACTIVATED")
                     {
-                        aId = responsekey.aId;
+                        aId = activation.aId;
                         break;
                     }
                 }
@@ -569,9 +569,9 @@ namespace ConnectEMS
             {
                 dynamic jsonresponse = JObject.Parse(client.Execute(request).Content);
                 System.Console.WriteLine(" ");
-                foreach (dynamic responsekey in jsonresponse.revocation.permissionTickets)
+                foreach (dynamic permissionTicket in jsonresponse.revocation.permissionTickets)
                 {
-                    IntString = responsekey.Value;
+                    IntString = permissionTicket.Value;
                 }
             }
             catch (Exception ex)
@@ -699,14 +699,13 @@ namespace ConnectEMS
             string lservfile = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + @"\Thales\Sentinel RMS License Manager\WinNT\lservrc";
             if (System.IO.File.Exists(lservfile))
             {
-                StreamReader ss;
                 string line;
-                ss = new StreamReader(lservfile, Encoding.GetEncoding("Shift_JIS"));
-                String strsoutenpath = System.IO.Path.GetTempFileName();
-                System.IO.StreamWriter outputWriter = new System.IO.StreamWriter(strsoutenpath, false, Encoding.GetEncoding("Shift_JIS"));
-                while (ss.Peek() > -1)
+                StreamReader reader = new StreamReader(lservfile, Encoding.GetEncoding("Shift_JIS"));
+                String tempPath = System.IO.Path.GetTempFileName();
+                System.IO.StreamWriter outputWriter = new System.IO.StreamWriter(tempPath, false, Encoding.GetEncoding("Shift_JIS"));
+                while (reader.Peek() > -1)
                 {
-                    line = ss.ReadLine();
+                    line = reader.ReadLine();
                     // Drops the product's own network feature lines and every line that holds this
                     // activation id, which includes the "#AID=" marker line. The result goes to a
                     // temp file that then replaces lservrc, so other vendors' keys in the shared
@@ -729,11 +728,11 @@ namespace ConnectEMS
                     }
 
                 }
-                ss.Close();
+                reader.Close();
 
                 outputWriter.Close();
-                System.IO.File.Copy(strsoutenpath, lservfile, true);
-                System.IO.File.Delete(strsoutenpath);
+                System.IO.File.Copy(tempPath, lservfile, true);
+                System.IO.File.Delete(tempPath);
 
             }
 
