@@ -110,7 +110,6 @@ namespace Gemalto.PscDemo.EntitlementCreation
         private bool CheckNetworkLicense()
         {
             string entitlementId = textEID.Text;
-            string customerId = textCustomerID.Text;
             string entId = "";
 
             // EMSConnectインスタンスを初期化
@@ -207,8 +206,8 @@ namespace Gemalto.PscDemo.EntitlementCreation
             // their designer state, which is disabled, until a 36-character ID is typed.
             if (regkey != null)
             {
-                textEID.Text = (string)(regkey.GetValue("NETEID"));
-                string aid = (string)(regkey.GetValue("NETAID"));
+                textEID.Text = (string)regkey.GetValue("NETEID");
+                string aid = (string)regkey.GetValue("NETAID");
                 regkey.Close();
 
                 if (textEID.Text.Length > 0)
@@ -320,7 +319,6 @@ namespace Gemalto.PscDemo.EntitlementCreation
         private void btnRegist_Click(object sender, System.EventArgs e)
         {
             string entitlementId = textEID.Text;
-            string customerId = textCustomerID.Text;
             string entId = "";
 
             // EMSConnectインスタンスを初期化
@@ -392,8 +390,7 @@ namespace Gemalto.PscDemo.EntitlementCreation
             // Locking codeを生成し登録IDの作成をサーバーに依頼する
             MachineLockCode lockCodeClass = new MachineLockCode();
             string lockCode = lockCodeClass.getLockCode(fpType);
-            string script = "";
-            script = XMLParam.getCreateAndCompleteActivationNetworkXML(itemId, pkId,
+            string script = XMLParam.getCreateAndCompleteActivationNetworkXML(itemId, pkId,
                                                            fpType, lockCode);
 
             connect.Put(config, script, @"/ws/activation.ws", parameters);
@@ -406,8 +403,8 @@ namespace Gemalto.PscDemo.EntitlementCreation
                 RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"Software\Sybelix\MDrafLT\2018\General");
                 if (regkey != null)
                 {
-                    string eid = (string)(regkey.GetValue("NETEID"));
-                    string oldAid = (string)(regkey.GetValue("NETAID"));
+                    string eid = (string)regkey.GetValue("NETEID");
+                    string oldAid = (string)regkey.GetValue("NETAID");
                     regkey.Close();
 
                     // Case-insensitive comparison, so the stored ID matches even when typed in a
@@ -430,12 +427,12 @@ namespace Gemalto.PscDemo.EntitlementCreation
                             MessageBox.Show("permissionTicetの取得に失敗しました。", "ライセンスメンテナンスツール", MessageBoxButtons.OK, MessageBoxIcon.Error);
                             return;
                         }
-                        string permTkt = (xmldoc.SelectNodes(@"EMSResponse/permissionTicket")[0].InnerText);
-                        string rid = (xmldoc.SelectNodes(@"EMSResponse/rid")[0].InnerText);
+                        string permTkt = xmldoc.SelectNodes(@"EMSResponse/permissionTicket")[0].InnerText;
+                        string rid = xmldoc.SelectNodes(@"EMSResponse/rid")[0].InnerText;
 
                         // バイト列に戻す
-                        string hex = permTkt.Substring(1, permTkt.Length - 2);
-                        byte[] secpermTkt = SMUtils.IntStringToByte(hex);
+                        string intString = permTkt.Substring(1, permTkt.Length - 2);
+                        byte[] secpermTkt = SMUtils.IntStringToByte(intString);
                         // Relative names, so the ticket files land in the current working
                         // directory, which may differ from StartupPath.
                         System.IO.File.WriteAllBytes("permissionTkt", secpermTkt);
@@ -444,11 +441,10 @@ namespace Gemalto.PscDemo.EntitlementCreation
                         // Revocation runs against the licence server on this machine. It turns the
                         // permission ticket into a revocation ticket that the cloud server then
                         // accepts.
-                        revoke.Server_Name = new StringBuilder("localhost").ToString();
+                        revoke.Server_Name = "localhost";
                         byte[] revTkt = revoke.revoke(secpermTkt);
 
-                        string revTktstr;
-                        revTktstr = SMUtils.ByteToIntString(revTkt);
+                        string revTktstr = SMUtils.ByteToIntString(revTkt);
                         System.IO.File.WriteAllText("revocationTkt", revTktstr);
 
                         // The revocation ticket and rid must come from the same
@@ -479,7 +475,6 @@ namespace Gemalto.PscDemo.EntitlementCreation
                         regkey.Close();
 
                         // 再度ネットワーク登録ID作成
-                        script = "";
                         script = XMLParam.getCreateAndCompleteActivationNetworkXML(itemId, pkId,
                                                            fpType, lockCode);
 
@@ -523,10 +518,9 @@ namespace Gemalto.PscDemo.EntitlementCreation
             var numOfNodes = licenseKeyNodes.Count;
             string[] licenseStrs = new string[numOfNodes];
 
-            // Each pass re-runs the same query. licenseKeyNodes[i] holds the same node.
             for ( var i = 0; i < numOfNodes; i++)
             {
-                licenseStrs[i] = xmldoc.SelectNodes(@"groupActivation/licenseKeyInfo/licenseKey")[i].InnerText;
+                licenseStrs[i] = licenseKeyNodes[i].InnerText;
             }
 
             var aid = xmldoc.SelectNodes(@"groupActivation/userInput/lineItem/aid")[0].InnerText;
@@ -536,8 +530,7 @@ namespace Gemalto.PscDemo.EntitlementCreation
             this.updateTextMessage("Regist Fingerprint", "Complete Activation!");
             MessageBox.Show("ネットワークライセンスの登録を終了しました。", "ライセンスメンテナンスツール", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-            RegistryKey newkey;
-            newkey = Registry.LocalMachine.CreateSubKey(@"Software\Sybelix\MDrafLT\2020\General");
+            RegistryKey newkey = Registry.LocalMachine.CreateSubKey(@"Software\Sybelix\MDrafLT\2020\General");
             newkey.SetValue("NETEID", textEID.Text);
             newkey.SetValue("NETAID", aid);
             newkey.Close();
@@ -552,7 +545,6 @@ namespace Gemalto.PscDemo.EntitlementCreation
         private void btnDelete_Click(object sender, System.EventArgs e)
         {
            string entitlementId = textEID.Text;
-            string customerId = textCustomerID.Text;
             string entId = "";
 
             // EMSConnectインスタンスを初期化
@@ -612,7 +604,7 @@ namespace Gemalto.PscDemo.EntitlementCreation
             RegistryKey regkey = Registry.LocalMachine.OpenSubKey(@"Software\Sybelix\MDrafLT\2020\General", false);
             if (regkey != null)
             {
-                string aid = (string)(regkey.GetValue("NETAID"));
+                string aid = (string)regkey.GetValue("NETAID");
                 regkey.Close();
 
                 //aidがから場合はlservrcから取得する
@@ -638,20 +630,19 @@ namespace Gemalto.PscDemo.EntitlementCreation
                     MessageBox.Show("permissionTicetの取得に失敗しました。", "ライセンスメンテナンスツール", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
                 }
-                string permTkt = (xmldoc.SelectNodes(@"EMSResponse/permissionTicket")[0].InnerText);
-                string rid = (xmldoc.SelectNodes(@"EMSResponse/rid")[0].InnerText);
+                string permTkt = xmldoc.SelectNodes(@"EMSResponse/permissionTicket")[0].InnerText;
+                string rid = xmldoc.SelectNodes(@"EMSResponse/rid")[0].InnerText;
 
                 // バイト列に戻す
-                string hex = permTkt.Substring(1, permTkt.Length - 2);
-                byte[] secpermTkt = SMUtils.IntStringToByte(hex);
+                string intString = permTkt.Substring(1, permTkt.Length - 2);
+                byte[] secpermTkt = SMUtils.IntStringToByte(intString);
                 System.IO.File.WriteAllBytes("permissionTkt", secpermTkt);
 
                 RevokeByPermissionTicket revoke = new RevokeByPermissionTicket();
-                revoke.Server_Name = new StringBuilder("localhost").ToString();
+                revoke.Server_Name = "localhost";
                 byte[] revTkt = revoke.revoke(secpermTkt);
 
-                string revTktstr;
-                revTktstr = SMUtils.ByteToIntString(revTkt);
+                string revTktstr = SMUtils.ByteToIntString(revTkt);
                 System.IO.File.WriteAllText("revocationTkt", revTktstr);
 
                 parameters.Clear();
