@@ -13,7 +13,7 @@ public static class XMLParam
             "<userInput><sendNotification>false</sendNotification>" +
             "<activatorEmailId></activatorEmailId><activateeEmailId></activateeEmailId><comments>test</comments>" +
             "<executedBy>admin</executedBy><lineItem><aid></aid><externalId></externalId>" +
-            "<lineItemIdentifier><lineItemId>" + LineItemId + "</lineItemId><productKey>" + productKey + "" +
+            "<lineItemIdentifier><lineItemId>" + LineItemId + "</lineItemId><productKey>" + productKey +
             "</productKey></lineItemIdentifier><deviceName>Device_Server01</deviceName><activationQuantity>1</activationQuantity>" +
             "<activationAttributes><attributeGroup groupName=\"LOCKING\">" +
             "<attribute><attributeName>CLIENT_1_CRITERIA</attributeName><attributeValue>" + lockCriteria + "</attributeValue>" +
@@ -37,7 +37,7 @@ public static class XMLParam
             "<userInput><sendNotification>false</sendNotification>" +
             "<activatorEmailId></activatorEmailId><activateeEmailId></activateeEmailId><comments>test</comments>" +
             "<executedBy>admin</executedBy><lineItem><aid></aid><externalId></externalId>" +
-            "<lineItemIdentifier><lineItemId>" + LineItemId + "</lineItemId><productKey>" + productKey + "" +
+            "<lineItemIdentifier><lineItemId>" + LineItemId + "</lineItemId><productKey>" + productKey +
             "</productKey></lineItemIdentifier><deviceName>Device_Server01</deviceName><activationQuantity>1</activationQuantity>" +
             "<activationAttributes><attributeGroup groupName=\"LOCKING\">" +
             "<attribute><attributeName>PRIMARY_1_CRITERIA</attributeName><attributeValue>" + lockCriteria + "</attributeValue>" +

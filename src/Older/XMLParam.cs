@@ -76,7 +76,7 @@
       "<attributeName>PRIMARY_1_INFO</attributeName>" +
       "<attributeValue>" + lockcode + "</attributeValue>" +
       "<readOnly>false</readOnly>" +
-      " </attribute></attributeGroup></activationAttributes></lineItem></userInput> </groupActivation>"; ;
+      " </attribute></attributeGroup></activationAttributes></lineItem></userInput> </groupActivation>";
 
         }
     }
