@@ -60,7 +60,7 @@ namespace ConnectEMS
                 fileH.Read(byteArray, 0, (int)fileLength);
                 fileH.Close();
 
-                string textPF = Convert.ToBase64String(byteArray);
+                string permissionTkt = Convert.ToBase64String(byteArray);
 
                 // Set Activation Context
                 com.sntl.licensing.Attribute fingerPrintAppAttr = new com.sntl.licensing.Attribute();
@@ -69,7 +69,7 @@ namespace ConnectEMS
                 com.sntl.licensing.ApplicationContext fingerPrintAppContext = new com.sntl.licensing.ApplicationContext(fingerPrintAppAttr);
 
                 // Issue Revocation Ticket and Export
-                String revocationTkt = fingerPrintAppContext.install(textPF, null);
+                String revocationTkt = fingerPrintAppContext.install(permissionTkt, null);
                 byteArray = Convert.FromBase64String(revocationTkt);
                 FileStream fileRev = new FileStream("revocation_tkt", FileMode.Create);
                 fileRev.Write(byteArray, 0, byteArray.Length);
